@@ -212,7 +212,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 		}
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="M:WmrLogger.WmrLogger.#ctor"]/*'/> 
-        public WmrLogger() : base(CommsType.Local) { }
+        public WmrLogger() : this(CommsType.Local) { }
         #endregion
 
         #region Public Properties
@@ -752,7 +752,7 @@ namespace Valmebex.Logger.XiLog.Wmr
             bool bModif = false;
             string strMRT = "";
             string strESR = "";
-            TimeSpan tsMRT = new TimeSpan(0, a_objWmrLoggerConfig.MessageTransmitTime.Hour, a_objWmrLoggerConfig.MessageTransmitTime.Minute, 0, 0); 
+            TimeSpan tsMRT = new TimeSpan(0, a_objWmrLoggerConfig.MessageReceiveTime.Hour, a_objWmrLoggerConfig.MessageReceiveTime.Minute, 0, 0); 
             string[] modifiedProps = a_objWmrLoggerConfig.GetModifiedProperties();
 
             foreach(string modifiedProp in modifiedProps)
@@ -760,10 +760,12 @@ namespace Valmebex.Logger.XiLog.Wmr
                 switch(modifiedProp.ToLower())
                 {
                     case "messagereceivetime":
-                        strMRT = GetLoggerCommandBuilder().ConvertToString(tsMRT, "hh:mm");
+                        strMRT = GetLoggerCommandBuilder().ConvertToString(tsMRT, "HH:mm");
+                        bModif = true;
                         break;
                     case "enablesmsreceipt":
                         strESR = GetLoggerCommandBuilder().ConvertToString(a_objWmrLoggerConfig.EnableSMSReceipt);
+                        bModif = true;
                         break;
                 }
             }

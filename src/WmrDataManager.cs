@@ -6,6 +6,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 	using System.Resources;
     using System.Windows.Forms;
 	using PrimeWorks.CommonData;
+	using DalleRex.CommonData;
 	using PrimeWorks.CommonLib;
 	using PrimeWorks.PlugIn;
 	using System.Xml;

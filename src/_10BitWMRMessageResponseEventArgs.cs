@@ -5,7 +5,6 @@ using Valmebex.Logger;
 using Valmebex.Logger.Text;
 using Valmebex.Logger.XiLog.Events;
 using Valmebex.Logger.XiLog.Wmr.DB;
-using Valmebex.Logger.XiLog.Wmr.Enums;
 using Valmebex.Utilities;
 using DalleRex.CommonData;
 using DalleRex.Utilities;
