@@ -87,7 +87,9 @@ namespace WmrTests
             Assert.Equal(123.45, arValues[0], 6);
             Assert.Equal(7, arValues[1]);
 
-            Assert.Throws<TextLoggerException>(() => Parse<_10BitWMRMessageResponseEventArgs>(new byte[100]));
+            byte[] arShort = new byte[100];
+            arShort[0] = (byte)MessageFormat.MessageFormatEnum.R91ByChannel;
+            Assert.Throws<TextLoggerException>(() => Parse<_10BitWMRMessageResponseEventArgs>(arShort));
             Assert.False(WmrBinaryReportResponse.Is10BitWMRReportMessage(new byte[139]));
         }
 
