@@ -31,10 +31,7 @@ namespace Example
             WmrDataManager objManager = new WmrDataManager(new PlugInStandIn(), objHost, objDataBase);
             objManager.ProgressBarUpdate += delegate(object sender, ProgressBarUpdateEventArgs e)
             {
-                if (e.ProgressType == enProgressType.PROGRESS_SETTEXT && e.ProgressValue.Length > 0)
-                {
-                    Console.WriteLine("  progress: " + e.ProgressValue);
-                }
+                Console.WriteLine("  progress {0}: {1}", e.ProgressType.ToString().Substring(9), e.ProgressValue);
             };
 
             XiLogWMRLoggerConfig objConfig = null;

@@ -132,8 +132,8 @@ namespace Valmebex.Logger.XiLog.Wmr
                 // length below.
                 CheckMessageLength( objLoggerResponseEventArgs.Response, 12 );
                 enMessageType = ( MessageFormat.MessageFormatEnum )objLoggerResponseEventArgs.Response[0];
-                // Byte 0 is read both as the whole message type and as bit fields: bits 0-5 are
-                // the channel, bit 6 the SIM-changed flag and bit 7 read into intById.
+                // Byte 0 is the message type; byte 1 is read as bit fields: bits 0-5 are the
+                // channel, bit 6 the SIM-changed flag and bit 7 read into intById.
                 Channel = BitConverterEx.GetBitField( objLoggerResponseEventArgs.Response, 0, 6, false, 1 );
                 int intById = BitConverterEx.GetBitField( objLoggerResponseEventArgs.Response, 7, 1, false, 1 );
                 SIMCardChanged = Convert.ToBoolean( BitConverterEx.GetBitField( objLoggerResponseEventArgs.Response, 6,
