@@ -93,16 +93,11 @@ namespace DalleRex.CommonData
 
     public class LoggingFunctionType
     {
-        private LoggingFunctionEnum m_enType;
+        public readonly LoggingFunctionEnum Type;
 
         public LoggingFunctionType(LoggingFunctionEnum a_enType)
         {
-            m_enType = a_enType;
-        }
-
-        public LoggingFunctionEnum Type
-        {
-            get { return m_enType; }
+            Type = a_enType;
         }
     }
 

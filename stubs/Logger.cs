@@ -23,8 +23,6 @@ namespace Valmebex.Logger
     /// <summary>Error numbers a logger answers with after its error prefix.</summary>
     public enum LoggerResponseError
     {
-        UnknownCommand = 1,
-        IncorrectParameters = 2,
         NoLoggedData = 20,
     }
 
@@ -74,7 +72,6 @@ namespace Valmebex.Logger
     public class LoggerResponse
     {
         private LoggerCommandFlags m_enFlag;
-        private string m_strDescription;
         private Type m_objEventArgsType;
 
         public Delegate OnLoggerResponseReceivedHandler;
@@ -83,18 +80,12 @@ namespace Valmebex.Logger
         public LoggerResponse(Enum a_enFlag, string a_strDescription, Type a_objEventArgsType)
         {
             m_enFlag = (LoggerCommandFlags)Convert.ToUInt64(a_enFlag);
-            m_strDescription = a_strDescription;
             m_objEventArgsType = a_objEventArgsType;
         }
 
         public LoggerCommandFlags Flag
         {
             get { return m_enFlag; }
-        }
-
-        public string Description
-        {
-            get { return m_strDescription; }
         }
 
         public Type EventArgsType

@@ -15,7 +15,6 @@ namespace Valmebex.Logger.Text
     {
         GetInformation = 0x0000000000000001,
         WmrHardwareLineToggle = 0x0000000000010000,
-        WmrDirectModem = 0x0000000000020000,
         WmrGSMTimeSync = 0x0000000000040000,
         WmrForceTestMessage = 0x0000000000080000,
         WmrReadOperatingParams = 0x0000000000100000,
@@ -26,7 +25,6 @@ namespace Valmebex.Logger.Text
         WmrBatteryFailVolts = 0x0000000002000000,
         WmrMessageTransmitTime = 0x0000000004000000,
         WmrChannelConfigurationDigital = 0x0000000008000000,
-        WmrRequestImmediateTransmission = 0x0000000010000000,
         WmrDigitalEventTrigger = 0x0000000020000000,
         WmrAlarm = 0x0000000080000000,
     }
@@ -213,16 +211,7 @@ namespace Valmebex.Logger.Text
 
         public static string GetLoggerErrorDescription(LoggerResponseError a_enError)
         {
-            switch (a_enError)
-            {
-                case LoggerResponseError.UnknownCommand:
-                    return "Unknown command";
-                case LoggerResponseError.IncorrectParameters:
-                    return "Incorrect parameters";
-                case LoggerResponseError.NoLoggedData:
-                    return "No logged data";
-            }
-            return "Logger error " + (int)a_enError;
+            return a_enError == LoggerResponseError.NoLoggedData ? "No logged data" : "Logger error " + (int)a_enError;
         }
     }
 

@@ -37,17 +37,9 @@ namespace Valmebex.Logger.XiLog
             Undefined,
         }
 
-        private MessageTypeEnum m_enMessageType;
-
         public BinaryReportResponse(MessageTypeEnum a_enMessageType, Enum a_enFlag, string a_strDescription, Type a_objEventArgsType)
             : base(a_enFlag, a_strDescription, a_objEventArgsType)
         {
-            m_enMessageType = a_enMessageType;
-        }
-
-        public MessageTypeEnum MessageType
-        {
-            get { return m_enMessageType; }
         }
     }
 
