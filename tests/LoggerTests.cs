@@ -141,22 +141,17 @@ namespace WmrTests
         {
             Rig objRig = new Rig();
             Assert.Throws<LoggerDataNotYetRetrievedException>(() => objRig.Logger.SerialNumber);
+            objRig.Program(Rig.FullConfig());
             Assert.True(objRig.Logger.Connect(null, objRig.Logger.SerialPort.Settings.Port));
 
             Assert.Equal("WMR10001", objRig.Logger.SerialNumber);
             Assert.Equal("2.11", objRig.Logger.SoftwareVersion);
             Assert.Equal("1.00", objRig.Logger.HardwareVersion);
+            Assert.Equal("Hill Road", ((ILogger)objRig.Logger).SiteDesc);
             objRig.Logger.SetCommsType(CommsType.Remote);
             Assert.Equal("#", objRig.Logger.LoggerTransmitPrefix);
             objRig.Logger.SetCommsType(CommsType.Local);
             Assert.Equal("#", objRig.Logger.LoggerTransmitPrefix);
-        }
-
-        [Fact]
-        public void SiteDescriptionComesFromTheConnectedLogger()
-        {
-            Rig objRig = Connected();
-            Assert.Equal("Hill Road", ((ILogger)objRig.Logger).SiteDesc);
         }
 
         [Fact]

@@ -137,6 +137,16 @@ namespace WmrTests
         }
 
         [Fact]
+        public void AlarmDetailsNeedVersion211OrLater()
+        {
+            XiLogWMRLoggerConfig objConfig = Rig.NewConfig();
+            objConfig.SoftwareVersion = "2.10";
+            Assert.False(objConfig.IsVersion2_11orGreater());
+            objConfig.SoftwareVersion = "2.11";
+            Assert.True(objConfig.IsVersion2_11orGreater());
+        }
+
+        [Fact]
         public void RemoteMessagesAreCountedOncePerChangedGroup()
         {
             WmrDataManager objManager = new WmrDataManager(null, null, null);
