@@ -127,7 +127,7 @@ namespace Valmebex.Logger.XiLog.Wmr
             a_objWmrLogger.SetBasicOperatingParameters(a_objWmrLoggerConfig, true);
             IncrementBar();
             SetText(resourceManager.GetString("srSendingCCD"));
-            a_objWmrLogger.SetChannelConfigurationDigital(a_objWmrLoggerConfig, false);
+            a_objWmrLogger.SetChannelConfigurationDigital(a_objWmrLoggerConfig, true);
             IncrementBar();
             IncrementBar();
             SetText(resourceManager.GetString("srSendingMTT"));

@@ -90,7 +90,7 @@ namespace WmrTests
 
             Assert.True(objRig.Manager.ProgramWmr(null, objRemote, ref objConfig, 0));
             Assert.Equal("07:45", objRig.Device.Setting("MTT", 0));
-            Assert.DoesNotContain(objRig.Device.Received, s => s.StartsWith("SETUP") || s.StartsWith("ETD") || s.StartsWith("FI"));
+            Assert.DoesNotContain(objRig.Device.Received, s => s.StartsWith("SETUP") || s.StartsWith("CCD") || s.StartsWith("ETD") || s.StartsWith("FI"));
         }
 
         [Fact]
