@@ -120,10 +120,10 @@ namespace Valmebex.Logger.XiLog.Wmr
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.FlowIndexResponseReceived"]/*'/> 
         public event FlowIndexResponseReceivedHandler FlowIndexResponseReceived
         {
-            // Handlers are attached only to the Flow Index A response entry. Flow Index B replies
-            // are stored under their own flag and are not routed to this event.
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler, value); }
+            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler, value);
+                     ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexB)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexB)).OnLoggerResponseReceivedHandler, value); }
+            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler, value);
+                     ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexB)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexB)).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.BatteryFailVoltsResponseReceived"]/*'/> 

@@ -409,13 +409,12 @@ namespace Valmebex.Logger.XiLog.Wmr
                                 {
                                     try
                                     {
-                                        intCount = 0;
                                         // Channel B restarts from the same day channel A began
-                                        // with. intCount is reset before SetMaximum, so the
-                                        // maximum is sent as 0.
+                                        // with, and its maximum is the number of days channel A read.
                                         dtCurrent = dtMinimumStart;
                                         SetValue(1);
                                         SetMaximum(intCount);
+                                        intCount = 0;
                                         SetText(resourceManager.GetString("srReadingChannelB"));
                                         bool blnAgain = true;
                                         while (blnAgain)
@@ -1258,10 +1257,9 @@ namespace Valmebex.Logger.XiLog.Wmr
                 objLoggingFunction.Name = string.Format("{0}", resourceManager.GetString("srFlowB"));
             }
 
-            ArrayList data = new ArrayList();
-
             foreach (WMR_DataBlock item in a_objLoggedData)
             {
+                ArrayList data = new ArrayList();
                 DateTime dt = item.EndDate;
                 // Time of day is dropped so each day's meter index is stamped at midnight of its
                 // end date. The result of AddDays on the next line is discarded, so the stamp
@@ -1272,9 +1270,6 @@ namespace Valmebex.Logger.XiLog.Wmr
                 // but the meterindex need to store as the same as LoggingFunction which show in List (without -1 day)
                 // save LoggingFunction and meterindex (in virtual site) without minus a day  -->0.3.7.4-2
                 time.AddDays(-1);
-                // The data list is never cleared, so each pass adds one more value and hands the
-                // growing list to AddLoggedDataBlock. With three blocks, the calls get 1, 2 and
-                // then 3 values. Each call starts at that block's midnight.
                 data.Add(Convert.ToDouble(item.MeterIndex));
                 objLoggingFunction.AddLoggedDataBlock(time, (ArrayList)data, (DataUnitsEnum)objLoggingFunction.DataUnits);
             }
@@ -1307,10 +1302,9 @@ namespace Valmebex.Logger.XiLog.Wmr
                     objLoggingFunction.Name = string.Format("{0}", resourceManager.GetString("srFlowB"));
                 }
 
-                ArrayList data = new ArrayList();
-
                 foreach (WMR_DataBlock item in a_objLoggedData)
                 {
+                    ArrayList data = new ArrayList();
                     DateTime dt = item.EndDate;
                     // Minimum flow is stamped at midnight of the block's end date in the same way
                     // as the meter index. The AddDays result that follows is discarded.
@@ -1346,8 +1340,7 @@ namespace Valmebex.Logger.XiLog.Wmr
         }
 
         /// <summary>
-        /// When only channels are updated, the two channels are added to the existing list without
-        /// clearing it. Calling this twice would give four channels.
+        /// When only channels are updated, the two channels replace those of the existing config.
         /// </summary>
         public static void CreatWMRLoggerConfig(ref XiLogWMRLoggerConfig a_objWmrConfig, bool a_blnUpdateChannelsOnly)
         {
@@ -1357,8 +1350,8 @@ namespace Valmebex.Logger.XiLog.Wmr
                 a_objWmrConfig.LoggerFamily = WMR_NAME;
                 // The family and description get the same value, since both constants are equal.
                 a_objWmrConfig.LoggerDescription = WMR_ID;
-                a_objWmrConfig.Channels.Clear();
             }
+            a_objWmrConfig.Channels.Clear();
 
             //create channels
             XiLogWMRChannelConfig objChannel0 = new XiLogWMRChannelConfig(a_objWmrConfig);

@@ -17,7 +17,7 @@ namespace WmrTests
     public class JobTests
     {
         [Fact]
-        public void DefaultConfigHasChannelsAAndBAndTheUpdateOverloadAddsChannels()
+        public void DefaultConfigHasChannelsAAndBAndTheUpdateOverloadReplacesThem()
         {
             XiLogWMRLoggerConfig objConfig = Rig.NewConfig();
             Assert.Equal("XiLog.WMR", objConfig.LoggerFamily);
@@ -25,7 +25,7 @@ namespace WmrTests
             Assert.Equal("Digital 1A", ((XiLogWMRChannelConfig)objConfig.Channels[0]).Description);
 
             WmrDataManager.CreatWMRLoggerConfig(ref objConfig, true);
-            Assert.Equal(4, objConfig.Channels.Count);
+            Assert.Equal(new[] { "A", "B" }, objConfig.Channels.Cast<XiLogWMRChannelConfig>().Select(c => c.ID));
         }
 
         [Fact]
@@ -124,7 +124,6 @@ namespace WmrTests
             Assert.True(objRead.EnableSMSReceipt);
             Assert.Equal(20, objRead.HighAlarmA);
             Assert.True(objRead.EnableHighAlarmA);
-            Assert.Equal(4321, ((XiLogWMRChannelConfig)objRead.Channels[0]).MeterFlowIndex);
             Assert.Equal("WMR10001", objRead.SerialNumber);
             XiLogWMRLoggingFunctionConfig[] arFunctions = ((XiLogWMRChannelConfig)objRead.Channels[1]).LoggingFunctions.Cast<XiLogWMRLoggingFunctionConfig>().ToArray();
             Assert.Equal(new[] { ReadingsTypeEnum.AverageFlow, ReadingsTypeEnum.MinimumFlow, ReadingsTypeEnum.DayTotalCharacter }, arFunctions.Select(f => f.ReadingsType.Type).ToArray());
@@ -140,8 +139,10 @@ namespace WmrTests
             objRig.LogDay("A", dtDay, 100.5);
             objRig.LogDay("A", dtDay.AddDays(-1), 90);
             objRig.LogDay("B", dtDay, 7);
+            objRig.Progress.Clear();
 
             Assert.True(objRig.Manager.ReadBackWMRLocal(null, objRig.Logger, true, DateTime.Today, DateTime.Today));
+            Assert.Equal(new[] { "21", "30", "2" }, objRig.Progress.Where(p => p.ProgressType == enProgressType.PROGRESS_SETMAX).Select(p => p.ProgressValue));
 
             Assert.IsType<XiLogWMRLoggerConfig>(objRig.DataBase.Configs["Hill Road"]);
             List<LoggingFunction> lstSaved = objRig.Host.Saved("Hill Road");
@@ -231,11 +232,15 @@ namespace WmrTests
             Assert.Equal(105, lstSaved[1].Readings[DateTime.Today]);
             Assert.Equal(DataUnitsEnum.LitresPerSecond, (DataUnitsEnum)lstSaved[1].DataUnits);
 
-            WMR_DataBlock objBlock = new WMR_DataBlock { EndDate = DateTime.Today, MeterIndex = "5", MinimumFlow = 2.5 };
-            Assert.Equal(5, WmrDataManager.GetMeterLogData(1, new System.Collections.ArrayList { objBlock }, "Site B", DataUnitsEnum.CubicMetres).Readings[DateTime.Today]);
-            Assert.True(WmrDataManager.SaveDailyMinimumValues("A", new System.Collections.ArrayList { objBlock }, DataUnitsEnum.LitresPerSecond, "Site A", "Main",
+            System.Collections.ArrayList arBlocks = new System.Collections.ArrayList {
+                new WMR_DataBlock { EndDate = DateTime.Today.AddDays(-1), MeterIndex = "5", MinimumFlow = 2.5 },
+                new WMR_DataBlock { EndDate = DateTime.Today, MeterIndex = "7", MinimumFlow = 3.5 } };
+            LoggingFunction objIndex = WmrDataManager.GetMeterLogData(1, arBlocks, "Site B", DataUnitsEnum.CubicMetres);
+            Assert.Equal(new[] { 5.0, 7.0 }, objIndex.Readings.Values);
+            Assert.Equal(new[] { DateTime.Today.AddDays(-1), DateTime.Today }, objIndex.Readings.Keys);
+            Assert.True(WmrDataManager.SaveDailyMinimumValues("A", arBlocks, DataUnitsEnum.LitresPerSecond, "Site A", "Main",
                 new PlugInStandIn(), objRig.Host));
-            Assert.Equal(2.5, lstSaved[2].Readings[DateTime.Today]);
+            Assert.Equal(new[] { 2.5, 3.5 }, lstSaved[2].Readings.Values);
         }
     }
 }

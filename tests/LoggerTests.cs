@@ -62,6 +62,10 @@ namespace WmrTests
             Assert.Equal("Hill Road", objTest.SiteName);
             Assert.Equal(3.05, objBattery.Voltage);
             Assert.Equal(4321, objIndex.TotalVolume);
+            objIndex = null;
+            Assert.Equal(765, objRig.Logger.GetFlowIndex("B"));
+            Assert.Equal(1, objIndex.Channel);
+            Assert.Equal(765, objIndex.TotalVolume);
         }
 
         [Fact]
