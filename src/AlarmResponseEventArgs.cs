@@ -3,6 +3,7 @@
 using System;
 using System.Resources;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 using DalleRex.CommonData;
 
@@ -258,7 +259,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 							strTempVal.ToUpper()) > -1 && strTempVal != "")
 						{
 							m_enDataUnits = enTemp;
-							strSiteName2 = strSiteName2.Replace(strTempVal, "");
+							strSiteName2 = Regex.Replace(strSiteName2, Regex.Escape(strTempVal), "", RegexOptions.IgnoreCase);
 							break;
 						}
 					}
@@ -302,11 +303,11 @@ namespace Valmebex.Logger.XiLog.Wmr
 								{
 									objParams[i] = objParams[i].Remove(iTempIndex, resourceManager.GetString("srLimit=").Length);
 
-									m_fltLimit = Convert.ToSingle(objParams[i]);
+									m_fltLimit = (float)TextLogger.EnglishDoubleParse(objParams[i], true);
 									// The measured value is the token just before the limit token.
 									// For example, with tokens "12.5" and "<limit tag>10", Value
 									// is 12.5 and Limit is 10.
-									m_fltValue = Convert.ToSingle(objParams[i - 1]);
+									m_fltValue = (float)TextLogger.EnglishDoubleParse(objParams[i - 1], true);
 									break;
 								}
 
@@ -323,7 +324,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 									// For a minimum or maximum match, only Value is set and Limit
 									// keeps its previous value.
-									m_fltValue = Convert.ToSingle(objParams[i]);
+									m_fltValue = (float)TextLogger.EnglishDoubleParse(objParams[i], true);
 									break;
 								}
 
@@ -335,7 +336,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 									m_strAlarmClearedDesc += String.Format(" {0}", resourceManager.GetString("srMax"));
 
 									objParams[i] = objParams[i].Remove(iTempIndex, String.Format("{0}=", resourceManager.GetString("srMax")).Length);
-									m_fltValue = Convert.ToSingle(objParams[i]);
+									m_fltValue = (float)TextLogger.EnglishDoubleParse(objParams[i], true);
 									break;
 								}
 							}

@@ -1279,8 +1279,7 @@ namespace Valmebex.Logger.XiLog.Wmr
         public static bool SaveDailyMinimumValues(string a_strChannel, ArrayList a_objLoggedData, DataUnitsEnum eDataUnits,
             string a_strSiteName, string strMainSite, IPlugBI a_objIPlugBI, IHostBI a_objIHostBI)
         {
-            // This stays false unless the whole build and save finishes, because the empty catch
-            // hides any failure.
+            // A failure to build or save is passed on to the caller, as the other saves do.
             bool blnRetVal = false;
             try
             {
@@ -1329,6 +1328,7 @@ namespace Valmebex.Logger.XiLog.Wmr
             }
             catch
             {
+                throw;
             }
             return blnRetVal;
         }

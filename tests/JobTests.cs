@@ -241,6 +241,17 @@ namespace WmrTests
             Assert.True(WmrDataManager.SaveDailyMinimumValues("A", arBlocks, DataUnitsEnum.LitresPerSecond, "Site A", "Main",
                 new PlugInStandIn(), objRig.Host));
             Assert.Equal(new[] { 2.5, 3.5 }, lstSaved[2].Readings.Values);
+            Assert.Throws<InvalidOperationException>(() => WmrDataManager.SaveDailyMinimumValues("A", arBlocks, DataUnitsEnum.LitresPerSecond,
+                "Site A", "Main", new PlugInStandIn(), new FailingHost()));
+        }
+
+        /// <summary>A host whose save fails.</summary>
+        private class FailingHost : PrimeWorks.PlugIn.IHostBI
+        {
+            public object Execute(PrimeWorks.PlugIn.PlugCmd a_objCommand)
+            {
+                throw new InvalidOperationException("The host could not save.");
+            }
         }
     }
 }

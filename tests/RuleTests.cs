@@ -41,6 +41,19 @@ namespace WmrTests
             Assert.Equal(new DateTime(2026, 1, 2, 10, 30, 0), objAlarm.AlarmDateTime);
             Assert.Equal(1.5f, objAlarm.Value);
             Assert.Equal(DataUnitsEnum.MegalitresPerDay, objAlarm.AlarmUnits);
+
+            System.Globalization.CultureInfo objCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                objAlarm = Parse<AlarmResponseEventArgs>("&ALARM \"Site\" High Flow A at 2026-01-02 10:30 25.5 Limit=20.5 l/s");
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = objCulture;
+            }
+            Assert.Equal(25.5f, objAlarm.Value);
+            Assert.Equal(20.5f, objAlarm.Limit);
         }
 
         [Fact]
