@@ -786,8 +786,8 @@ namespace Valmebex.Logger.XiLog.Wmr
             int intPeriod, intDay;
             string strSiteNameMainChannel = "";
             string strMeterNumberA = "", strHostNumber = "", strMeterNumberB = "", strAlarmNumber = "";
-            string strMeterNumberVirtual = "";
-            int iGMTOffset = 0;
+            string strSiteNameVirtual = "";
+            int intCredit = 0;
 
             //can only read full config when it is local
             if (a_objWmrLogger.CommsType == CommsType.Local)
@@ -820,11 +820,11 @@ namespace Valmebex.Logger.XiLog.Wmr
                         a_objWmrLogger.GetBasicOperatingParameters(
                             out strSiteNameMainChannel,
                             out strMeterNumberA,
-                            out strMeterNumberVirtual,
+                            out strSiteNameVirtual,
                             out strMeterNumberB,
                             out strHostNumber,
                             out strAlarmNumber,
-                            out iGMTOffset);
+                            out intCredit);
                         IncrementBar();
                         objWmrLoggerConfig.HostNumber = strHostNumber;
                         objWmrLoggerConfig.AlarmNumber = strAlarmNumber;
@@ -833,35 +833,35 @@ namespace Valmebex.Logger.XiLog.Wmr
                         objWmrLoggerConfig.PhoneNumber = ""; // PhoneNumber can not get from logger
                         IncrementBar();
                         //ChannelConfigDigital
-                        ChannelConfigurationDigitalResponseEventArgs muChannelConfigurationDigital;
-                        a_objWmrLogger.GetChannelConfigurationDigital(out muChannelConfigurationDigital);
+                        ChannelConfigurationDigitalResponseEventArgs objChannelConfigurationDigital;
+                        a_objWmrLogger.GetChannelConfigurationDigital(out objChannelConfigurationDigital);
                         IncrementBar();
-                        objWmrLoggerConfig.FlowTotalUnits = muChannelConfigurationDigital.FlowTotalUnits;
-                        objWmrLoggerConfig.SMSReportFlag = muChannelConfigurationDigital.SMSReportFlag;
-                        objWmrLoggerConfig.MinFlowRateWindow = Convert.ToDateTime(muChannelConfigurationDigital.MinFlowRateWindow);
-                        objWmrLoggerConfig.ReportType = muChannelConfigurationDigital.ReportType;
-                        objWmrLoggerConfig.FlowRateUnits = muChannelConfigurationDigital.FlowRateUnits;
-                        objWmrLoggerConfig.SensorType = muChannelConfigurationDigital.SensorType;
+                        objWmrLoggerConfig.FlowTotalUnits = objChannelConfigurationDigital.FlowTotalUnits;
+                        objWmrLoggerConfig.SMSReportFlag = objChannelConfigurationDigital.SMSReportFlag;
+                        objWmrLoggerConfig.MinFlowRateWindow = Convert.ToDateTime(objChannelConfigurationDigital.MinFlowRateWindow);
+                        objWmrLoggerConfig.ReportType = objChannelConfigurationDigital.ReportType;
+                        objWmrLoggerConfig.FlowRateUnits = objChannelConfigurationDigital.FlowRateUnits;
+                        objWmrLoggerConfig.SensorType = objChannelConfigurationDigital.SensorType;
                         IncrementBar();
                         //Logger Configuration
                         objWmrLoggerConfig.SiteName = strSiteNameMainChannel;
                         objWmrLoggerConfig.MeterNumberA = strMeterNumberA;
 
-                        objWmrLoggerConfig.VirtualSiteName = strMeterNumberVirtual;
+                        objWmrLoggerConfig.VirtualSiteName = strSiteNameVirtual;
 
                         // The virtual site flag is set only when the sensor type code equals 12.
-                        objWmrLoggerConfig.HasVirtualSite = (muChannelConfigurationDigital.SensorType == 12);
+                        objWmrLoggerConfig.HasVirtualSite = (objChannelConfigurationDigital.SensorType == 12);
                         objWmrLoggerConfig.MeterNumberB = strMeterNumberB;
 
                         IncrementBar();
                         IncrementBar();
                         //Channel Configuration
-                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).PIR = (double)muChannelConfigurationDigital.PIR_A;
-                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).PIR = (double)muChannelConfigurationDigital.PIR_B;
-                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).FlashFire = muChannelConfigurationDigital.FlashFire_A;
-                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).FlashFire = muChannelConfigurationDigital.FlashFire_B;
-                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).FRM = muChannelConfigurationDigital.FRM_A;
-                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).FRM = muChannelConfigurationDigital.FRM_B;
+                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).PIR = (double)objChannelConfigurationDigital.PIR_A;
+                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).PIR = (double)objChannelConfigurationDigital.PIR_B;
+                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).FlashFire = objChannelConfigurationDigital.FlashFire_A;
+                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).FlashFire = objChannelConfigurationDigital.FlashFire_B;
+                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).FRM = objChannelConfigurationDigital.FRM_A;
+                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).FRM = objChannelConfigurationDigital.FRM_B;
 
                         ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).MeterFlowIndex = a_objWmrLogger.GetFlowIndex("A");
                         ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).MeterFlowIndex = a_objWmrLogger.GetFlowIndex("B");
