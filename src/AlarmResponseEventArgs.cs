@@ -154,7 +154,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 			// Temporary variables
 			string[] objPreParams;
-			string strSiteName2 = "";
+			string strAlarmParameters = "";
 			string strTagToken = "";
 			int iStartIndex = -1;
 			int iTempIndex = -1;
@@ -235,9 +235,9 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 					//
 					// Remove the alarm tag from the command
-					strSiteName2 = objPreParams[objPreParams.Length - 1].Remove(iStartIndex,
+					strAlarmParameters = objPreParams[objPreParams.Length - 1].Remove(iStartIndex,
 												strTagToken.Length);
-					strSiteName2 = strSiteName2.Trim();
+					strAlarmParameters = strAlarmParameters.Trim();
 
 					// Second, parse alarm exprression
 					#region Parse Expression
@@ -246,29 +246,29 @@ namespace Valmebex.Logger.XiLog.Wmr
 					//
 					// Beware : Temperature and Tank Alarm EventArgs instances behaves like the only
 					// one parameter having unit, which are temperature and tank height consecutively.
-					DataUnitsEnum[] m_enDataUnitsArray = (DataUnitsEnum[])
+					DataUnitsEnum[] arDataUnits = (DataUnitsEnum[])
 						Enum.GetValues(typeof(DataUnitsEnum));
 
-					foreach (DataUnitsEnum enTemp in m_enDataUnitsArray)
+					foreach (DataUnitsEnum enTemp in arDataUnits)
 					{
 						strTempVal = DataUnitsType.GetDescription(enTemp, true);
 						// The empty-description check matters because IndexOf("") returns 0, so an
 						// empty unit description would otherwise match every response. Only the
 						// first unit found, in enum order, is taken and removed from the text.
-						if (strSiteName2.ToUpper().IndexOf(
+						if (strAlarmParameters.ToUpper().IndexOf(
 							strTempVal.ToUpper()) > -1 && strTempVal != "")
 						{
 							m_enDataUnits = enTemp;
-							strSiteName2 = Regex.Replace(strSiteName2, Regex.Escape(strTempVal), "", RegexOptions.IgnoreCase);
+							strAlarmParameters = Regex.Replace(strAlarmParameters, Regex.Escape(strTempVal), "", RegexOptions.IgnoreCase);
 							break;
 						}
 					}
 
-					strSiteName2 = strSiteName2.Trim();
+					strAlarmParameters = strAlarmParameters.Trim();
 					// After the alarm tag and unit are removed, the tokens are expected in this
 					// order: index 0 is not read, index 1 is the date, index 2 is the time as
 					// hours:minutes, and parameters start at index 3.
-					objParams = strSiteName2.Split(' ');
+					objParams = strAlarmParameters.Split(' ');
 
 
 					#region Make use of resources for parsing.
