@@ -85,73 +85,73 @@ namespace Valmebex.Logger.XiLog.Wmr
         {
             // Each event stores its handlers on the response object for its flag, not in a field
             // of this class. Adding a handler when no response is registered for the flag throws
-            // at the cast or member access.
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.Alarm)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.Alarm)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.Alarm)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.Alarm)).OnLoggerResponseReceivedHandler, value); }
+            // at the member access.
+            add    { GetWmrResponse(WmrCommandFlags.Alarm).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.Alarm).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.Alarm).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.Alarm).OnLoggerResponseReceivedHandler, value); }
         }
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.HardwareLineResponseReceived"]/*'/> 
         public event HardwareLineResponseReceivedHandler HardwareLineResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.HardwareLineToggle)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.HardwareLineToggle)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.HardwareLineToggle)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.HardwareLineToggle)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.HardwareLineToggle).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.HardwareLineToggle).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.HardwareLineToggle).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.HardwareLineToggle).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.TestMessageResponseReceived"]/*'/> 
         public event WmrMessageResponseReceivedEventHandler TestMessageResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ForceTestMessage)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ForceTestMessage)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ForceTestMessage)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ForceTestMessage)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.ForceTestMessage).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ForceTestMessage).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.ForceTestMessage).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ForceTestMessage).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.BasicOperatingParametersResponseReceived"]/*'/> 
         public event BasicOperatingParametersResponseReceivedHandler BasicOperatingParametersResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadOperatingParams)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadOperatingParams)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadOperatingParams)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadOperatingParams)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.ReadOperatingParams).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ReadOperatingParams).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.ReadOperatingParams).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ReadOperatingParams).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.DownloadDataResponseReceived"]/*'/> 
         public event DownloadDataResponseReceivedHandler DownloadDataResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.DownloadData)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.DownloadData)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.DownloadData)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.DownloadData)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.DownloadData).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.DownloadData).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.DownloadData).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.DownloadData).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.FlowIndexResponseReceived"]/*'/> 
         public event FlowIndexResponseReceivedHandler FlowIndexResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler, value);
-                     ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexB)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexB)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler, value);
-                     ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexB)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexB)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.ReadFlowIndexA).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ReadFlowIndexA).OnLoggerResponseReceivedHandler, value);
+                     GetWmrResponse(WmrCommandFlags.ReadFlowIndexB).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ReadFlowIndexB).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.ReadFlowIndexA).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ReadFlowIndexA).OnLoggerResponseReceivedHandler, value);
+                     GetWmrResponse(WmrCommandFlags.ReadFlowIndexB).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ReadFlowIndexB).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.BatteryFailVoltsResponseReceived"]/*'/> 
         public event BatteryFailVoltsResponseReceivedHandler BatteryFailVoltsResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.BatteryFailVolts)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.BatteryFailVolts)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.BatteryFailVolts)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.BatteryFailVolts)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.BatteryFailVolts).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.BatteryFailVolts).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.BatteryFailVolts).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.BatteryFailVolts).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.MessageTransmitTimeResponseReceived"]/*'/> 
         public event MessageTransmitTimeResponseReceivedHandler MessageTransmitTimeResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.MessageTransmitTime)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.MessageTransmitTime)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.MessageTransmitTime)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.MessageTransmitTime)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.MessageTransmitTime).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.MessageTransmitTime).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.MessageTransmitTime).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.MessageTransmitTime).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.ChannelConfigurationDigitalResponseReceived"]/*'/> 
         public event ChannelConfigurationDigitalResponseReceivedHandler ChannelConfigurationDigitalResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger.DigitalEventTriggerResponseReceived"]/*'/> 
         public event DigitalEventTriggerResponseReceivedHandler DigitalEventTriggerResponseReceived
         {
-            add    { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.DigitalEventTrigger)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.DigitalEventTrigger)).OnLoggerResponseReceivedHandler, value); }
-            remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.DigitalEventTrigger)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.DigitalEventTrigger)).OnLoggerResponseReceivedHandler, value); }
+            add    { GetWmrResponse(WmrCommandFlags.DigitalEventTrigger).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.DigitalEventTrigger).OnLoggerResponseReceivedHandler, value); }
+            remove { GetWmrResponse(WmrCommandFlags.DigitalEventTrigger).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.DigitalEventTrigger).OnLoggerResponseReceivedHandler, value); }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="E:PrimeWorks.Logger.WmrLogger._10BitWMRMessageResponseReceived"]/*'/>

@@ -856,8 +856,8 @@ namespace Valmebex.Logger.XiLog.Wmr
                         IncrementBar();
                         IncrementBar();
                         //Channel Configuration
-                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).PIR = (double)objChannelConfigurationDigital.PIR_A;
-                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).PIR = (double)objChannelConfigurationDigital.PIR_B;
+                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).PIR = objChannelConfigurationDigital.PIR_A;
+                        ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).PIR = objChannelConfigurationDigital.PIR_B;
                         ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).FlashFire = objChannelConfigurationDigital.FlashFire_A;
                         ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[1]).FlashFire = objChannelConfigurationDigital.FlashFire_B;
                         ((XiLogWMRChannelConfig)objWmrLoggerConfig.Channels[0]).FRM = objChannelConfigurationDigital.FRM_A;
@@ -902,7 +902,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 
                         //autogsm and GMT offset
                         GSMTimeSyncResponseEventArgs objTimeSync;
-                        objTimeSync = (GSMTimeSyncResponseEventArgs)a_objWmrLogger.GetAutoTimeSync();
+                        objTimeSync = a_objWmrLogger.GetAutoTimeSync();
                         objWmrLoggerConfig.SyncGSM = objTimeSync.GSMSync;
                         objWmrLoggerConfig.GMTOffset = objTimeSync.Offset;
 
@@ -941,7 +941,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                     {
                         throw new Exception(thr.ExceptionState as String, x);
                     }
-                    throw new Exception(x.Message.ToString(), x.InnerException);
+                    throw new Exception(x.Message, x.InnerException);
                 }
 
                 finally
@@ -1108,14 +1108,14 @@ namespace Valmebex.Logger.XiLog.Wmr
 
             if (a_intChannel == 0)
             {
-                SaveMeterIndexTotal("A", arTotalFlows, (DataUnitsEnum)enTotalUnits,
+                SaveMeterIndexTotal("A", arTotalFlows, enTotalUnits,
                     a_strSiteName,
                     strMainSite,
                     a_objIPlugBI, a_objIHostBI);
             }
             else
             {
-                SaveMeterIndexTotal("B", arTotalFlows, (DataUnitsEnum)enTotalUnits,
+                SaveMeterIndexTotal("B", arTotalFlows, enTotalUnits,
                     a_strSiteName,
                     strMainSite,
                     a_objIPlugBI, a_objIHostBI);
@@ -1142,12 +1142,12 @@ namespace Valmebex.Logger.XiLog.Wmr
             if (a_intChannel == 0)
             {
                 objLoggingFunction.Name = resourceManager.GetString("srFlowA");
-                return GetMeterIndexTotal("A", arTotalFlows, (DataUnitsEnum)enTotalUnits, a_strSiteName);
+                return GetMeterIndexTotal("A", arTotalFlows, enTotalUnits, a_strSiteName);
             }
             else
             {
                 objLoggingFunction.Name = resourceManager.GetString("srFlowB");
-                return GetMeterIndexTotal("B", arTotalFlows, (DataUnitsEnum)enTotalUnits, a_strSiteName);
+                return GetMeterIndexTotal("B", arTotalFlows, enTotalUnits, a_strSiteName);
             }
         }
 
@@ -1271,7 +1271,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                 // save LoggingFunction and meterindex (in virtual site) without minus a day  -->0.3.7.4-2
                 time.AddDays(-1);
                 data.Add(Convert.ToDouble(item.MeterIndex));
-                objLoggingFunction.AddLoggedDataBlock(time, (ArrayList)data, (DataUnitsEnum)objLoggingFunction.DataUnits);
+                objLoggingFunction.AddLoggedDataBlock(time, data, (DataUnitsEnum)objLoggingFunction.DataUnits);
             }
             return objLoggingFunction;
         }
@@ -1315,7 +1315,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                     time.AddDays(-1);
 
                     data.Add(Convert.ToDouble(item.MinimumFlow));
-                    objLoggingFunction.AddLoggedDataBlock(time, (ArrayList)data, (DataUnitsEnum)objLoggingFunction.DataUnits);
+                    objLoggingFunction.AddLoggedDataBlock(time, data, (DataUnitsEnum)objLoggingFunction.DataUnits);
                 }
 
                 //save it to the database
