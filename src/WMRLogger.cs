@@ -372,11 +372,7 @@ namespace Valmebex.Logger.XiLog.Wmr
         /// <include file='uldoc.xml' path='doc/members/member[@name="P:WmrLogger.WmrLogger.LoggerResponsePrefix"]/*'/> 
         public string LoggerResponsePrefix
         {
-            get
-            {
-                string prefix = "&";
-                return prefix;
-            }
+            get { return "&"; }
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="P:WmrLogger.WmrLogger.LoggerResponseErrorPrefix"]/*'/> 

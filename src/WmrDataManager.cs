@@ -1130,23 +1130,15 @@ namespace Valmebex.Logger.XiLog.Wmr
             return true;
         }
 
-        /// <summary>
-        /// The name set here is discarded, because the new function from GetMeterIndexTotal is
-        /// returned instead.
-        /// </summary>
         public static LoggingFunction GetMeterLogData(int a_intChannel, ArrayList arTotalFlows, string a_strSiteName,
             DataUnitsEnum enTotalUnits)
         {
-            LoggingFunction objLoggingFunction = new LoggingFunction();
-
             if (a_intChannel == 0)
             {
-                objLoggingFunction.Name = resourceManager.GetString("srFlowA");
                 return GetMeterIndexTotal("A", arTotalFlows, enTotalUnits, a_strSiteName);
             }
             else
             {
-                objLoggingFunction.Name = resourceManager.GetString("srFlowB");
                 return GetMeterIndexTotal("B", arTotalFlows, enTotalUnits, a_strSiteName);
             }
         }
@@ -1260,11 +1252,10 @@ namespace Valmebex.Logger.XiLog.Wmr
             foreach (WMR_DataBlock item in a_objLoggedData)
             {
                 ArrayList data = new ArrayList();
-                DateTime dt = item.EndDate;
                 // Time of day is dropped so each day's meter index is stamped at midnight of its
                 // end date. The result of AddDays on the next line is discarded, so the stamp
                 // stays on the end date and is not moved back a day.
-                DateTime time = new DateTime(dt.Year, item.EndDate.Month, item.EndDate.Day, 0, 0, 0); //hour, min and milis have to be 0 to ensure
+                DateTime time = new DateTime(item.EndDate.Year, item.EndDate.Month, item.EndDate.Day, 0, 0, 0); //hour, min and milis have to be 0 to ensure
 
                 // stamp shows day starts at midnight -1 day!=midnight
                 // but the meterindex need to store as the same as LoggingFunction which show in List (without -1 day)
@@ -1304,10 +1295,9 @@ namespace Valmebex.Logger.XiLog.Wmr
                 foreach (WMR_DataBlock item in a_objLoggedData)
                 {
                     ArrayList data = new ArrayList();
-                    DateTime dt = item.EndDate;
                     // Minimum flow is stamped at midnight of the block's end date in the same way
                     // as the meter index. The AddDays result that follows is discarded.
-                    DateTime time = new DateTime(dt.Year, item.EndDate.Month, item.EndDate.Day, 0, 0, 0); //hour, min and milis have to be 0 to ensure
+                    DateTime time = new DateTime(item.EndDate.Year, item.EndDate.Month, item.EndDate.Day, 0, 0, 0); //hour, min and milis have to be 0 to ensure
 
                     // stamp shows day starts at midnight -1 day!=midnight
                     // but the meterindex need to store as the same as LoggingFunction which show in List (without -1 day)
