@@ -849,8 +849,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
                         objWmrLoggerConfig.VirtualSiteName = strSiteNameVirtual;
 
-                        // The virtual site flag is set only when the sensor type code equals 12.
-                        objWmrLoggerConfig.HasVirtualSite = (objChannelConfigurationDigital.SensorType == 12);
+                        // The virtual site flag is set only when the sensor type is both channels.
+                        objWmrLoggerConfig.HasVirtualSite = (objChannelConfigurationDigital.SensorType == (int)WmrSensorType.SensorEnum.WMR_BOTH);
                         objWmrLoggerConfig.MeterNumberB = strMeterNumberB;
 
                         IncrementBar();
