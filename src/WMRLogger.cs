@@ -831,7 +831,7 @@ namespace Valmebex.Logger.XiLog.Wmr
         public bool SetToggleHardwareLine(HardwarePortEnum a_enHardwarePort, int a_intBit)
         {
             // The port is sent by its enum member name.
-            return SendCommand(GetLoggerCommandBuilder().SetHardwareLineTogggle(a_enHardwarePort.ToString(), a_intBit), "TX: Toggling Hardware Line", WmrCommandFlags.HardwareLineToggle);
+            return SendCommand(GetLoggerCommandBuilder().SetHardwareLineToggle(a_enHardwarePort.ToString(), a_intBit), "TX: Toggling Hardware Line", WmrCommandFlags.HardwareLineToggle);
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="M:WmrLogger.WmrLogger.WaitForDateTime"]/*'/> 
@@ -917,7 +917,7 @@ namespace Valmebex.Logger.XiLog.Wmr
         {
             // The out value is null when the send fails. It can also be null when the stored reply
             // is not of the expected type.
-            if(SendCommand(GetLoggerCommandBuilder().QueryBasicOperatingParamatersCommand(), "TX: Requesting Basic Operating Parameters", WmrCommandFlags.ReadOperatingParams))
+            if(SendCommand(GetLoggerCommandBuilder().QueryBasicOperatingParametersCommand(), "TX: Requesting Basic Operating Parameters", WmrCommandFlags.ReadOperatingParams))
                 a_objOperatingParametersEventArgs = GetWmrResponse(WmrCommandFlags.ReadOperatingParams).LastResponseEventArgs as BasicOperatingParametersResponseEventArgs;
             else
                 a_objOperatingParametersEventArgs = null;

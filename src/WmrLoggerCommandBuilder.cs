@@ -20,7 +20,7 @@ namespace Valmebex.Logger.XiLog.Wmr
         #endregion
 
         #region Queries
-        public string QueryBasicOperatingParamatersCommand()
+        public string QueryBasicOperatingParametersCommand()
         {
             return QueryCommand("SETUP");
         }
@@ -157,7 +157,7 @@ namespace Valmebex.Logger.XiLog.Wmr
             return SetCommand("TSYNC", ConvertToString(a_blnSynchEnable), a_strGSMOffset, ConvertToString(a_blnSyncNow));
         }
 
-        public string SetHardwareLineTogggle(string a_strHardwarePort, int a_intBit)
+        public string SetHardwareLineToggle(string a_strHardwarePort, int a_intBit)
         {
             return SetCommand("TOGGLE", a_strHardwarePort, ConvertToString(a_intBit));
         }
