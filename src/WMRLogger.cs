@@ -691,10 +691,9 @@ namespace Valmebex.Logger.XiLog.Wmr
         /// <include file='uldoc.xml' path='doc/members/member[@name="M:WmrLogger.WmrLogger.SetDigitalEventTriggers(Valmebex.Logger.XiLog.Wmr.DB.XiLogWMRLoggerConfig,System.Boolean)"]/*'/> 
         public bool SetDigitalEventTriggers(Valmebex.Logger.XiLog.Wmr.DB.XiLogWMRLoggerConfig a_objWmrLoggerConfig, bool a_blnCheckValues)
 		{
-			// Same empty-command rule. The command is built again for the send, so the builder
-			// runs twice per call.
+			// Same empty-command rule.
 			string strCommand = GetLoggerCommandBuilder().SetDigitalEventTriggerCommand(a_objWmrLoggerConfig, a_blnCheckValues);
-			return(strCommand.Length > 0 && SendCommand(GetLoggerCommandBuilder().SetDigitalEventTriggerCommand(a_objWmrLoggerConfig, a_blnCheckValues), "TX: Digital Event Trigger", WmrCommandFlags.DigitalEventTrigger));
+			return(strCommand.Length > 0 && SendCommand(strCommand, "TX: Digital Event Trigger", WmrCommandFlags.DigitalEventTrigger));
         }
 
         /// <include file='uldoc.xml' path='doc/members/member[@name="M:WmrLogger.WmrLogger.SetDirectModem(System.String)"]/*'/> 
